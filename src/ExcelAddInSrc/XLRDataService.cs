@@ -607,7 +607,7 @@ namespace XLRDataLib
                 IntPtr intptr;
                 for (int i = 0; i < nMsgs; i++)
                 {
-                    intptr = Marshal.ReadIntPtr(new IntPtr(strarrDetails.ToInt32() + IntPtr.Size * i));
+                    intptr = Marshal.ReadIntPtr(new IntPtr(strarrDetails.ToInt64() + IntPtr.Size * i));
                     switch (i)
                     {
                         case 0:
@@ -759,9 +759,9 @@ namespace XLRDataLib
                 IntPtr intptr;
                 for (int i = 0; i < nNoOfOpts; i++)
                 {
-                    intptr = Marshal.ReadIntPtr(new IntPtr(intptrNames.ToInt32() + IntPtr.Size * i));
+                    intptr = Marshal.ReadIntPtr(new IntPtr(intptrNames.ToInt64() + IntPtr.Size * i));
                     strNames[i] = Marshal.PtrToStringAnsi(intptr);
-                    IntPtr intptr2 = Marshal.ReadIntPtr(new IntPtr(intptrVals.ToInt32() + IntPtr.Size * i));
+                    IntPtr intptr2 = Marshal.ReadIntPtr(new IntPtr(intptrVals.ToInt64() + IntPtr.Size * i));
                     strValues[i] = Marshal.PtrToStringAnsi(intptr2);
                 }
 
@@ -790,9 +790,9 @@ namespace XLRDataLib
                 IntPtr intptr;
                 for (int i = 0; i < nNoOfOpts; i++)
                 {
-                    intptr = Marshal.ReadIntPtr(new IntPtr(intptrNames.ToInt32() + IntPtr.Size * i));
+                    intptr = Marshal.ReadIntPtr(new IntPtr(intptrNames.ToInt64() + IntPtr.Size * i));
                     strNames[i] = Marshal.PtrToStringAnsi(intptr);
-                    IntPtr intptr2 = Marshal.ReadIntPtr(new IntPtr(intptrVals.ToInt32() + IntPtr.Size * i));
+                    IntPtr intptr2 = Marshal.ReadIntPtr(new IntPtr(intptrVals.ToInt64() + IntPtr.Size * i));
                     strValues[i] = Marshal.PtrToStringAnsi(intptr2);
                 }
 
@@ -1034,13 +1034,13 @@ namespace XLRDataLib
                             }
                             else
                             { 
-                                activeBound = bInBounds ? XLRVariableBound.SoftLower : XLRVariableBound.Lower; //pink : yellow
+                                activeBound = bInBounds ? XLRVariableBound.StepLower : XLRVariableBound.Lower; //pink : yellow
                             }
                         }
                         //check if value is close to the upper bound (actual or step)
                         else if (Math.Abs(xlrVarIterData.Value - xlrVarIterData.UpperBound) < FEAS_TOL)
                         {
-                            activeBound = bInBounds ? XLRVariableBound.SoftUpper : XLRVariableBound.Upper; //orange : red
+                            activeBound = bInBounds ? XLRVariableBound.StepUpper : XLRVariableBound.Upper; //orange : red
                         }
                         else
                         {
