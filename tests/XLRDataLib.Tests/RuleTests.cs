@@ -81,5 +81,50 @@ namespace XLRDataLib.Tests
 
             Assert.Equal(expected, xlrVar.StatusString);
         }
+        [Theory]
+        [InlineData("FIXPOS", XLRVariableBound.Upper)]
+        [InlineData("FIXNEG", XLRVariableBound.Lower)]
+        [InlineData("QFIXED", XLRVariableBound.NotSet)]
+        [InlineData("ATZERO", XLRVariableBound.NotSet)]
+        [InlineData("ATLOW", XLRVariableBound.Lower)]
+        [InlineData("ATUP", XLRVariableBound.Upper)]
+        [InlineData("STEPLO", XLRVariableBound.StepLower)]
+        [InlineData("STEPUP", XLRVariableBound.StepUpper)]
+        [InlineData("STEPATLOW", XLRVariableBound.Lower)]
+        [InlineData("MIDDLE", XLRVariableBound.None)]
+        [InlineData("NOSP", XLRVariableBound.NotSet)]
+        public void ActiveBoundFollowsTheBoundsValueAndShadowPrice(string strName, XLRVariableBound expected)
+        {
+            XLRDataService xlrData = JobTests.Load("bounds.xlr");
+            XLRDataService.CurrentIteration = 0;
+
+            Assert.Equal(expected, xlrData.FindVariable(strName).IterationActiveBound);
+        }
+
+        [Theory]
+        [InlineData("STEPLO", 40, 45, "0 S", "100 S")]
+        [InlineData("STEPUP", 35, 40, "0 S", "100 S")]
+        [InlineData("NOSP", 38, 45, "38 S", "100 S")]
+        [InlineData("MIDDLE", 0, 100, "0", "100")]
+        public void IterationBoundsFollowTheStepBoundAndShadowPrice(string strName, double dLower, double dUpper, string strLower, string strUpper)
+        {
+            XLRDataService xlrData = JobTests.Load("bounds.xlr");
+            XLRDataService.CurrentIteration = 0;
+            XLRVariable xlrVar = xlrData.FindVariable(strName);
+
+            Assert.Equal(dLower, xlrVar.IterationLowerBound);
+            Assert.Equal(dUpper, xlrVar.IterationUpperBound);
+            Assert.Equal(strLower, xlrVar.LowerBoundString);
+            Assert.Equal(strUpper, xlrVar.UpperBoundString);
+        }
+
+        [Fact]
+        public void GetIterationDataOutOfRangeIsNull()
+        {
+            Assert.Null(new XLRDataService().GetIterationData(0));
+            XLRDataService xlrData = JobTests.Load("refinery.xlr");
+            Assert.Null(xlrData.GetIterationData(-1));
+            Assert.Null(xlrData.GetIterationData(3));
+        }
     }
 }
