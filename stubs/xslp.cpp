@@ -307,7 +307,7 @@ XLR_API int RestoreSolutionReportFile(XLRReport* pReport, const char* strFile, c
     catch (const std::exception& e)
     {
         *pReport = XLRReport();
-        *strErr = strdup((std::string(strFile) + ", line " + std::to_string(nLine) + ": " + e.what()).c_str());
+        *strErr = strdup((std::string(strFile) + (nLine ? ", line " + std::to_string(nLine) : "") + ": " + e.what()).c_str());
         return 1;
     }
     for (XLRIteration& iter : pReport->iterations)
