@@ -60,7 +60,6 @@ struct XLRReport
 
 // Parsing
 
-static std::runtime_error Fault(const std::string& strWhat) { return std::runtime_error(strWhat); }
 
 template <class T>
 static T Number(const std::string& strField)
@@ -69,7 +68,7 @@ static T Number(const std::string& strField)
     const char* pEnd = strField.data() + strField.size();
     std::from_chars_result result = std::from_chars(strField.data(), pEnd, value);
     if (strField.empty() || result.ec != std::errc() || result.ptr != pEnd)
-        throw Fault("'" + strField + "' is not a number");
+        throw std::runtime_error("'" + strField + "' is not a number");
     return value;
 }
 
@@ -77,7 +76,7 @@ static int Lookup(const std::map<std::string, int>& mapIDs, const std::string& s
 {
     auto it = mapIDs.find(strName);
     if (it == mapIDs.end())
-        throw Fault(std::string("no ") + strKind + " named '" + strName + "'");
+        throw std::runtime_error(std::string("no ") + strKind + " named '" + strName + "'");
     return it->second;
 }
 
@@ -111,12 +110,12 @@ static void ParseLine(XLRReport& rpt, std::string strLine)
         { "INFO", 2 }, { "SOLVAR", 3 }, { "SOLEQN", 4 } };
     auto itFields = mapFields.find(strRecord);
     if (itFields == mapFields.end())
-        throw Fault("unknown record '" + strRecord + "'");
+        throw std::runtime_error("unknown record '" + strRecord + "'");
     if (f.size() != itFields->second && !(strRecord == "EQN" && f.size() > 4))
-        throw Fault(strRecord + " takes " + std::to_string(itFields->second - 1) + " fields, not " + std::to_string(f.size() - 1));
+        throw std::runtime_error(strRecord + " takes " + std::to_string(itFields->second - 1) + " fields, not " + std::to_string(f.size() - 1));
     static const std::set<std::string> setIterationRecords = { "ITERVAR", "ITEREQN", "ERROR", "WARNING", "INFO" };
     if (setIterationRecords.count(strRecord) && rpt.iterations.empty())
-        throw Fault(strRecord + " comes before any ITERATION");
+        throw std::runtime_error(strRecord + " comes before any ITERATION");
 
     if (strRecord == "DETAILS")
     {
@@ -296,7 +295,7 @@ XLR_API int RestoreSolutionReportFile(XLRReport* pReport, const char* strFile, c
     try
     {
         if (!in)
-            throw Fault("cannot open the file");
+            throw std::runtime_error("cannot open the file");
         std::string strLine;
         while (std::getline(in, strLine))
         {
