@@ -60,7 +60,6 @@ struct XLRReport
 
 // Parsing
 
-
 template <class T>
 static T Number(const std::string& strField)
 {
@@ -395,9 +394,9 @@ XLR_API int GetIterationNLNumOfEqns(XLRIteration* pIter, int* nEqns)
 
 XLR_API int GetIterationFeasRowName(XLRIteration* pIter, const char** strName)
 {
-    static const char* strNone = "";
     int nLargest;
-    *strName = LargestIDs(pIter->arrEqnInfeas, &nLargest, 1) == 0 && nLargest >= 0 ? pIter->pModel->eqns[nLargest].strName.c_str() : strNone;
+    LargestIDs(pIter->arrEqnInfeas, &nLargest, 1);
+    *strName = nLargest >= 0 ? pIter->pModel->eqns[nLargest].strName.c_str() : "";
     return 0;
 }
 
