@@ -95,6 +95,7 @@ namespace XLRDataLib.Tests
             Assert.Equal("     XSULDSL infeasible\n     step bound reduced\n     converging", datum.Messages);
             Assert.True(datum.IsExpanded);
             Assert.False(xlrData.Iterations[1].IsExpanded);
+            Assert.False(new IterationDatum().IsExpanded);
 
             Assert.Equal(3, xlrData.GetNumberOfIterations());
             XLPIteration iter = xlrData.GetIterationData(2);

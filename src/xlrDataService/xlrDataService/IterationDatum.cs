@@ -58,7 +58,7 @@ namespace XLRDataLib
         {
             get 
             {
-                if (Messages.Length != 0)
+                if (!string.IsNullOrEmpty(Messages))
                     return true;
                 else
                     return false;
