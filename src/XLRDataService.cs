@@ -456,9 +456,9 @@ namespace XLRDataLib
 
             if (ptrVarColl == IntPtr.Zero) return null;
 
-            XLPVarCollection xlrVarColl = new XLPVarCollection(ptrVarColl, "");
+            XLPVarCollection xlpVarColl = new XLPVarCollection(ptrVarColl, "");
 
-            return xlrVarColl;
+            return xlpVarColl;
         }
 
         /// <summary>
@@ -471,9 +471,9 @@ namespace XLRDataLib
 
             if (ptrEqnColl == IntPtr.Zero) return null;
 
-            XLPEqnCollection xlrEqnColl = new XLPEqnCollection(ptrEqnColl, "");
+            XLPEqnCollection xlpEqnColl = new XLPEqnCollection(ptrEqnColl, "");
 
-            return xlrEqnColl;
+            return xlpEqnColl;
         }
 
         /// <summary>
@@ -833,11 +833,11 @@ namespace XLRDataLib
 
             if (nCt != 0 && lstIterations != IntPtr.Zero)
             {
-                XLPIterationCollection intptr = new XLPIterationCollection(lstIterations, nCt);
+                XLPIterationCollection iterColl = new XLPIterationCollection(lstIterations, nCt);
 
                 for (int i = 0; i < nCt; i++)
                 {
-                    XLPIterationWrapper iterWrapper = new XLPIterationWrapper(intptr.GetiterationData(i));
+                    XLPIterationWrapper iterWrapper = new XLPIterationWrapper(iterColl.GetiterationData(i));
 
                     XLPIteration xlrIteration = new XLPIteration();
 
@@ -900,8 +900,8 @@ namespace XLRDataLib
                         iterWrapper.GetIterationEqnLargestShadowPrices(xslpRptPtr, count, out int[] shadowpriceIDs);
                         xlrIteration.EquationIDsLargestShadowPrices = shadowpriceIDs;
 
-                    int nMinLgstInfeasVars = Math.Min(nNumDiagnosticsToDisplay, numOfVars);
-                        iterWrapper.GetIterationVarLargestChanges(xslpRptPtr, nMinLgstInfeasVars, out int[] variableIDs);
+                    int nMinLgstChangeVars = Math.Min(nNumDiagnosticsToDisplay, numOfVars);
+                        iterWrapper.GetIterationVarLargestChanges(xslpRptPtr, nMinLgstChangeVars, out int[] variableIDs);
                         xlrIteration.VariableIDsLargestChanges = variableIDs;
                       
                     xlrIterationData.Add(xlrIteration);

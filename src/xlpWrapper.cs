@@ -288,18 +288,18 @@ namespace XLRDataLib
 		public XLPVariableWrapper[] RetrieveAllVariableObjects(Int32 nCount)
 		{
 			IntPtr[] objVariable = new IntPtr[nCount];
-			XLPVariableWrapper[] objVariableNames = new XLPVariableWrapper[nCount];
+			XLPVariableWrapper[] objVariableWrappers = new XLPVariableWrapper[nCount];
 
 			RetrieveAllVariableObjects(xlpVarCollectionPtr, objVariable);
 			
 			for (Int32 i=0; i < nCount ; i++)
 			{
                 if (objVariable[i] != IntPtr.Zero)
-                    objVariableNames[i] = new XLPVariableWrapper(objVariable[i]);
+                    objVariableWrappers[i] = new XLPVariableWrapper(objVariable[i]);
                 else
-                    objVariableNames[i] = null;
+                    objVariableWrappers[i] = null;
 			}
-			return objVariableNames;
+			return objVariableWrappers;
 		}
 
 		public void VariableNames(Int32 nVars, out string[] varNames)
@@ -354,7 +354,7 @@ namespace XLRDataLib
 		private static extern int NumberOfEquations(IntPtr pEqnCol1, out Int32 nEqns);
 
 		[DllImport("xlpxmps.dll",CallingConvention=CallingConvention.Cdecl)]
-        private static extern int RetrieveAllEquationObjects(IntPtr pEqnList, IntPtr[] objEqunation);
+        private static extern int RetrieveAllEquationObjects(IntPtr pEqnList, IntPtr[] objEquation);
 		[DllImport("xlpxmps.dll",CallingConvention=CallingConvention.Cdecl)]
 		private static extern int EquationNames(IntPtr pEqnCol1, byte[] sEqn);
 
@@ -381,18 +381,18 @@ namespace XLRDataLib
         public XLPEquationWrapper[] RetrieveAllEquationObjects(Int32 nCount)
         {
             IntPtr[] objEquation = new IntPtr[nCount];
-            XLPEquationWrapper[] objEquationNames = new XLPEquationWrapper[nCount];
+            XLPEquationWrapper[] objEquationWrappers = new XLPEquationWrapper[nCount];
 
             RetrieveAllEquationObjects(xlpEqnCollectionPtr, objEquation);
 
             for (Int32 i = 0; i < nCount; i++)
             {
                 if (objEquation[i] != IntPtr.Zero)
-                    objEquationNames[i] = new XLPEquationWrapper(objEquation[i]);
+                    objEquationWrappers[i] = new XLPEquationWrapper(objEquation[i]);
                 else
-                    objEquationNames[i] = null;
+                    objEquationWrappers[i] = null;
             }
-            return objEquationNames;
+            return objEquationWrappers;
         }
 
 		public void EquationNames(Int32 nEqns, out string[] eqnNames)
