@@ -452,7 +452,7 @@ namespace XLRDataLib
         public XLPVarCollection GetVariableCollectionIntf()
         {
             IntPtr ptrVarColl;
-            int nRet = GetVariableCollectionIntf(xlpMgrPtr,  out ptrVarColl);
+            GetVariableCollectionIntf(xlpMgrPtr,  out ptrVarColl);
 
             if (ptrVarColl == IntPtr.Zero) return null;
 
@@ -467,7 +467,7 @@ namespace XLRDataLib
         public XLPEqnCollection GetEquationCollectionIntf()
         {
             IntPtr ptrEqnColl;
-            int nRet = GetEquationCollectionIntf(xlpMgrPtr, out ptrEqnColl);
+            GetEquationCollectionIntf(xlpMgrPtr, out ptrEqnColl);
 
             if (ptrEqnColl == IntPtr.Zero) return null;
 
@@ -906,8 +906,6 @@ namespace XLRDataLib
                       
                     xlrIterationData.Add(xlrIteration);
                 }
-
-                xlrIterationData.ToArray();
             }
 
 
@@ -930,8 +928,6 @@ namespace XLRDataLib
         public XLPIteration GetIterationData(int nIteration )
         {
             if (xlrIterationData.Count <= 0) return null;
-
-            XLPIteration iteration = new XLPIteration();
 
             //Check if input is valid
             if (nIteration >= 0 && nIteration < xlrIterationData.Count)

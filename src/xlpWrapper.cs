@@ -306,7 +306,6 @@ namespace XLRDataLib
 		{
 			Byte[] cName = new Byte[nVars*MaxConfigStrLength];
 			VariableNames(xlpVarCollectionPtr, cName);
-			varNames = null;
 			varNames = new string[nVars];
 			convert2StringArrays( nVars, cName, varNames);
 		}
@@ -399,7 +398,6 @@ namespace XLRDataLib
 		{
 			Byte[] cName = new Byte[nEqns*MaxConfigStrLength];
 			EquationNames(xlpEqnCollectionPtr, cName);
-			eqnNames = null;
 			eqnNames = new string[nEqns];
 			convert2StringArrays( nEqns, cName, eqnNames);
 		}
