@@ -76,7 +76,7 @@ namespace XLRDataLib
             get
             {
                 string strBnd;
-                strBnd = (dVarLowerBnd <= -1.0e+20) ? "-inf" : dVarLowerBnd.ToString();
+                strBnd = (dVarLowerBnd <= -INF) ? "-inf" : dVarLowerBnd.ToString();
                 if (listIterationData[(nNoOfIterations - 1)].HasStepBound)
                 {
                     strBnd += " S";
@@ -225,7 +225,7 @@ namespace XLRDataLib
             {
                 double dBnd = IterationLowerBound;
                 string strBnd;
-                strBnd = (dBnd <= -1.0e+20) ? "-inf" : dBnd.ToString();
+                strBnd = (dBnd <= -INF) ? "-inf" : dBnd.ToString();
                 if (listIterationData[XLRDataService.CurrentIteration].HasStepBound)
                 {
                     strBnd += " S";
